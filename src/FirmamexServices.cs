@@ -316,7 +316,7 @@ namespace JalmeZo
 		public Byte[] getDocumentFromWebhook(String parameters)
 		{
 			setBaseUrl();
-			Byte[] tempResult = ObjectToByteArray(hashAndPost(parameters, "/developers/webhook", "bytes"));
+			Byte[] tempResult = (Byte[])hashAndPost(parameters, "/developers/webhook", "bytes");
 			return tempResult;
 		}
 
@@ -405,7 +405,7 @@ namespace JalmeZo
             );
             System.Threading.Tasks.Task.WaitAll();
 
-			return ObjectToByteArray(resultTask.Result);
+			return (Byte[])resultTask.Result;
         }
 
         /// Converts an object into a Byte array.
@@ -604,6 +604,8 @@ namespace JalmeZo
 			HttpResponseMessage response = await client.PostAsync(uri, multipartFormDataContent);
 
 			// rcv
+			if (responseType != "text")
+				return readStreamAsBytes(await response.Content.ReadAsStreamAsync());
 			var result = await response.Content.ReadAsStringAsync();
 
 			return result;
@@ -651,6 +653,9 @@ namespace JalmeZo
 			StringContent data = new StringContent(parameters, Encoding.UTF8, "application/json");
 
 			HttpResponseMessage response = await client.PostAsync(uri, data);
+
+			if (responseType != "text")
+				return readStreamAsBytes(await response.Content.ReadAsStreamAsync());
 
 			var stringResult = await response.Content.ReadAsStringAsync();
 
