@@ -4,7 +4,6 @@
 // It keeps nothing, has no accounts and signs nothing.
 using System;
 using System.IO;
-using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
