@@ -563,6 +563,8 @@ namespace JalmeZo
 			{
 				client = new HttpClient();
 			}
+			// Se libera al terminar, junto con su handler.
+			using HttpClient usedClient = client;
 			client.BaseAddress = baseUri;
 			client.DefaultRequestHeaders.Authorization =
 				 new AuthenticationHeaderValue("sysania", webId + ":" + customHeaderData.hmacB64);
@@ -570,7 +572,7 @@ namespace JalmeZo
 			new MediaTypeWithQualityHeaderValue("multipart/form-data"));
 			client.DefaultRequestHeaders.Add("Content-SHA256", customHeaderData.base64Hash);
 
-			var multipartFormDataContent = new MultipartFormDataContent("NKdKd9Yk");
+			using var multipartFormDataContent = new MultipartFormDataContent("NKdKd9Yk");
 			multipartFormDataContent.Headers.ContentType.MediaType = "multipart/form-data";
 
 			if (addDataMultiparts != null)
@@ -601,7 +603,7 @@ namespace JalmeZo
 			}
 
 			// snd
-			HttpResponseMessage response = await client.PostAsync(uri, multipartFormDataContent);
+			using HttpResponseMessage response = await client.PostAsync(uri, multipartFormDataContent);
 
 			// rcv
 			if (responseType != "text")
@@ -641,6 +643,8 @@ namespace JalmeZo
 			{
 				client = new HttpClient();
 			}
+			// Se libera al terminar, junto con su handler.
+			using HttpClient usedClient = client;
 
 			client.BaseAddress = baseUri;
 
@@ -650,9 +654,9 @@ namespace JalmeZo
 			client.DefaultRequestHeaders.Accept.Add(
 				new MediaTypeWithQualityHeaderValue("application/json"));
 
-			StringContent data = new StringContent(parameters, Encoding.UTF8, "application/json");
+			using StringContent data = new StringContent(parameters, Encoding.UTF8, "application/json");
 
-			HttpResponseMessage response = await client.PostAsync(uri, data);
+			using HttpResponseMessage response = await client.PostAsync(uri, data);
 
 			if (responseType != "text")
 				return readStreamAsBytes(await response.Content.ReadAsStreamAsync());
@@ -691,6 +695,8 @@ namespace JalmeZo
 			{
 				client = new HttpClient();
 			}
+			// Se libera al terminar, junto con su handler.
+			using HttpClient usedClient = client;
 
 			client.BaseAddress = baseUri;
 
@@ -700,7 +706,7 @@ namespace JalmeZo
 			client.DefaultRequestHeaders.Accept.Add(
 				new MediaTypeWithQualityHeaderValue("application/json"));
 
-			HttpResponseMessage response = await client.GetAsync(uri);
+			using HttpResponseMessage response = await client.GetAsync(uri);
 
 			var jsonResponse = await response.Content.ReadAsStringAsync();
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.Text;
 using Microsoft.AspNetCore.Builder;
@@ -39,6 +40,14 @@ namespace JalmeZo.Tests
 			return json;
 		}
 
+		// Connections to the stand-in that this side still holds open once the calls are done.
+		static int OpenConnections()
+		{
+			int port = new Uri(url).Port;
+			return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+				.Count(c => c.RemoteEndPoint.Port == port && c.State == TcpState.Established);
+		}
+
 		static String Sha256(Byte[] data)
 		{
 			return Convert.ToBase64String(SHA256.HashData(data));
@@ -53,6 +62,7 @@ namespace JalmeZo.Tests
 			Assert.Equal("t1", (String)Answer(firmamex.docs(body), "/developers/docs")["received"]["ticket"]);
 			Assert.Equal("t1", (String)Answer(firmamex.deleteDocument(body), "/developers/delete/")["received"]["ticket"]);
 			Assert.Equal("t1", (String)Answer(firmamex.restoreDocument(body), "/developers/restore/")["received"]["ticket"]);
+			Assert.Equal(0, OpenConnections());
 		}
 
 		[Fact]
@@ -75,6 +85,7 @@ namespace JalmeZo.Tests
 			Assert.Equal(new JObject { ["from"] = "1", ["to"] = "2", ["nextToken"] = "n1" }, next["received"]);
 			JObject first = Answer(firmamex.listDocuments(1, 2, ""), "/api/document");
 			Assert.Equal(new JObject { ["from"] = "1", ["to"] = "2" }, first["received"]);
+			Assert.Equal(0, OpenConnections());
 		}
 
 		[Fact]
@@ -141,6 +152,7 @@ namespace JalmeZo.Tests
 			Assert.Equal(Sha256(file), (String)pageData["received"]["sha256"]);
 			Assert.Equal("3", (String)pageData["received"]["fields"]["page"]);
 			Assert.Equal(file, firmamex.print(file));
+			Assert.Equal(0, OpenConnections());
 		}
 
 		[Fact]
