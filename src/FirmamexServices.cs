@@ -126,7 +126,7 @@ namespace JalmeZo
 		public String request(String parameters)
 		{
 			setBaseUrl();
-			String responseString = (String)hashAndPost(parameters, "/developers/json", "text").ToString();
+			String responseString = hashAndPost(parameters, "/developers/json", "text").ToString();
 			return responseString;
 		}
 
@@ -134,7 +134,7 @@ namespace JalmeZo
 		public String asyncRequest(String parameters)
 		{
 			setAsyncBaseUrl();
-			String responseString = (String)hashAndPost(parameters, "/request", "text").ToString();
+			String responseString = hashAndPost(parameters, "/request", "text").ToString();
 			return responseString;
 		}
 
@@ -142,7 +142,7 @@ namespace JalmeZo
 		public String generateAddInReport(String parameters)
 		{
 			setBaseUrl();
-			String responseString = (String)hashAndPost(parameters, "/developers/generateAddInReport", "text").ToString();
+			String responseString = hashAndPost(parameters, "/developers/generateAddInReport", "text").ToString();
 			return responseString;
 		}
 
@@ -150,7 +150,7 @@ namespace JalmeZo
 		public String updateSigner(String ticket, String stickerId, String parameters)
 		{
 			setBaseUrl();
-			String responseString = (String)hashAndPost(parameters, "/api/" + ticket + "/signer/" + stickerId + "/update", "text").ToString();
+			String responseString = hashAndPost(parameters, "/api/" + ticket + "/signer/" + stickerId + "/update", "text").ToString();
 			return responseString;
 		}
 
@@ -199,7 +199,7 @@ namespace JalmeZo
 		public String getJwtInfo(String parameters)
 		{
 			setBaseUrl();
-			String responseString = (String)hashAndPost(parameters, "/developers/getJwtInfo", "text").ToString();
+			String responseString = hashAndPost(parameters, "/developers/getJwtInfo", "text").ToString();
 			return responseString;
 		}
 
@@ -207,7 +207,7 @@ namespace JalmeZo
 		public String createDocumentSet(String parameters)
 		{
 			setBaseUrl();
-			String responseString = (String)hashAndPost(parameters, "/api/documentset", "text").ToString();
+			String responseString = hashAndPost(parameters, "/api/documentset", "text").ToString();
 			return responseString;
 		}
 
@@ -231,7 +231,7 @@ namespace JalmeZo
 		public String closeDocumentSet(String parameters)
 		{
 			setBaseUrl();
-			String responseString = (String)hashAndPost(parameters, "/api/documentset/close", "text").ToString();
+			String responseString = hashAndPost(parameters, "/api/documentset/close", "text").ToString();
 			return responseString;
 		}
 
@@ -273,7 +273,7 @@ namespace JalmeZo
 		public String docs(String parameters)
 		{
 			setBaseUrl();
-			String responseString = (String)hashAndPost(parameters, "/developers/docs", "text").ToString();
+			String responseString = hashAndPost(parameters, "/developers/docs", "text").ToString();
 			return responseString;
 		}
 
@@ -281,7 +281,7 @@ namespace JalmeZo
 		public String deleteDocument(String parameters)
 		{
 			setBaseUrl();
-			String responseString = (String)hashAndPost(parameters, "/developers/delete/", "text").ToString();
+			String responseString = hashAndPost(parameters, "/developers/delete/", "text").ToString();
 			return responseString;
 		}
 
@@ -295,21 +295,21 @@ namespace JalmeZo
 		public String restoreDocument(String parameters)
 		{
 			setBaseUrl();
-			String responseString = (String)hashAndPost(parameters, "/developers/restore/", "text").ToString();
+			String responseString = hashAndPost(parameters, "/developers/restore/", "text").ToString();
 			return responseString;
 		}
 
 		public String saveTemplate(String parameters)
 		{
 			setBaseUrl();
-			String responseString = (String)hashAndPost(parameters, "/developers/template/save", "text").ToString();
+			String responseString = hashAndPost(parameters, "/developers/template/save", "text").ToString();
 			return responseString;
 		}
 
 		public String getData(String parameters)
 		{
 			setBaseUrl();
-			String responseString = (String)hashAndPost(parameters, "/developers/webhook", "text").ToString();
+			String responseString = hashAndPost(parameters, "/developers/webhook", "text").ToString();
 			return responseString;
 		}
 
@@ -367,7 +367,7 @@ namespace JalmeZo
 		public String accountInfo()
 		{
 			setBaseUrl();
-			String responseString = (String)hashAndGet("/api/account", "text").ToString();
+			String responseString = hashAndGet("/api/account", "text").ToString();
 			return responseString;
 		}
 
