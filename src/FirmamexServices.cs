@@ -491,7 +491,6 @@ namespace JalmeZo
 			Byte[] hmacArray = hmacSha256(apiKey, jsonParams);
 			string hmacB64 = System.Convert.ToBase64String(hmacArray);
 
-			string restRequestURL = this.requestUrl + path;
 			var resultTask = System.Threading.Tasks.Task.Run<Object>(async () =>
 				 await this.post(jsonParams, this.webId, hmacB64, this.requestUrl, path, responseType)
 			);
@@ -506,7 +505,6 @@ namespace JalmeZo
 			Byte[] hmacArray = hmacSha256(apiKey, path);
 			string hmacB64 = System.Convert.ToBase64String(hmacArray);
 
-			string restRequestURL = this.requestUrl + path;
 			var resultTask = System.Threading.Tasks.Task.Run<Object>(async () =>
 				 await this.get(this.webId, hmacB64, this.requestUrl, path, responseType)
 			);
@@ -523,7 +521,6 @@ namespace JalmeZo
 			Byte[] hmacArray = hmacSha256(apiKey, path);
 			string hmacB64 = System.Convert.ToBase64String(hmacArray);
 
-			string restRequestURL = this.requestUrl + path;
 			var resultTask = System.Threading.Tasks.Task.Run<Object>(async () =>
 				 await this.get(this.webId, hmacB64, this.requestUrl, path, responseType)
 			);
@@ -618,9 +615,6 @@ namespace JalmeZo
 																				String hmacB64, String baseUrl,
 																				String path, String responseType)
 		{
-			StringBuilder authHeader = new StringBuilder(4);
-			authHeader.Append("sysania ").Append(webId).Append(":").Append(hmacB64);
-
 			var baseUri = new Uri(baseUrl, UriKind.Absolute);
 			var uri = new Uri(path, UriKind.Relative);
 
@@ -670,9 +664,6 @@ namespace JalmeZo
 																				String baseUrl, String path,
 																				String responseType)
 		{
-			StringBuilder authHeader = new StringBuilder(4);
-			authHeader.Append("sysania ").Append(webId).Append(":").Append(hmacB64);
-
 			var baseUri = new Uri(baseUrl, UriKind.Absolute);
 			var uri = new Uri(path, UriKind.Relative);
 
