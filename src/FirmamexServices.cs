@@ -528,18 +528,18 @@ namespace JalmeZo
 			var result = resultTask.Result;
 
 			string resultString = result.ToString();
-			JArray resultJObject = JArray.Parse(resultString);
-			return resultJObject;
+			JArray resultJArray = JArray.Parse(resultString);
+			return resultJArray;
 		}
 
 		private async System.Threading.Tasks.Task<Object> postMultipart(String webId,
-																				String path, String responseType,
+																				String restRequestURL, String responseType,
 																				CustomHeaderData customHeaderData,
 																				AddDataMultipart[] addDataMultiparts)
 		{
 
 			var baseUri = new Uri(this.baseUrl, UriKind.Absolute);
-			var uri = new Uri(path, UriKind.Absolute);
+			var uri = new Uri(restRequestURL, UriKind.Absolute);
 
 			// Uso de proxy en caso que se haya configurado.
 			HttpClient client;
