@@ -316,8 +316,7 @@ namespace JalmeZo
 		public Byte[] getDocumentFromWebhook(String parameters)
 		{
 			setBaseUrl();
-			Byte[] tempResult = (Byte[])hashAndPost(parameters, "/developers/webhook", "bytes");
-			return tempResult;
+			return (Byte[])hashAndPost(parameters, "/developers/webhook", "bytes");
 		}
 
 		public JObject getDocument(String type, String ticket)
